@@ -508,13 +508,14 @@ namespace QuadaRo.Presentation.CustomControls
                 view.TrailingDigits = null;
                 return;
             }
-            // When the string is shorter than width plus startindex, the whole string is
-            // magnified. Trailing is still cut from the end, so the same characters can show
-            // twice.
+            // When the string is not longer than width plus startindex, the whole string is
+            // magnified and there is no trailing part.
             if (svalue.Length - width - startindex <= 0)
             {
                 view.LeadingDigits = null;
                 view.MagnifiedDigits = svalue;
+                view.TrailingDigits = null;
+                return;
             }
             else
             {
