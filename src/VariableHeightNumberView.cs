@@ -71,8 +71,8 @@ namespace QuadaRo.Presentation.CustomControls
         }
 
         /// <summary>
-        /// Number of decimals used by the "N" format. A change rounds Value, and the split is
-        /// redone only when the rounded Value differs from the old one.
+        /// Number of decimals used by the "N" format. A change rounds Value and splits it again,
+        /// unless StringValue was set last and the rounding leaves Value as it was.
         /// </summary>
         public static readonly DependencyProperty PrecisionProperty =
           DependencyProperty.Register("Precision",
@@ -430,12 +430,18 @@ namespace QuadaRo.Presentation.CustomControls
         #region Methods
 
         /// <summary>
-        /// The digits are not re-split when Precision changes with Value unchanged. The "N" format
-        /// uses the current culture, so group and decimal separators vary.
+        /// True while StringValue, not Value, was set last, so that a change of the magnification
+        /// index or width splits it again rather than the formatted Value.
+        /// </summary>
+        private bool _showsStringValue;
+
+        /// <summary>
+        /// The "N" format uses the current culture, so group and decimal separators vary.
         /// </summary>
         static void ValueChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var view = d as VariableHeightNumberView;
+            view._showsStringValue = false;
 
             // The doubled braces build a format such as "{0:N3}" for Precision 3.
             var format = String.Format("{{0:N{0}}}", view.Precision);
@@ -447,6 +453,7 @@ namespace QuadaRo.Presentation.CustomControls
         static void StringValueChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var view = d as VariableHeightNumberView;
+            view._showsStringValue = true;
 
             UpdateDigitsParts(view, view.StringValue, view.MagnificationStartReverseIndex, view.MagnificationWidth);
         }
@@ -457,8 +464,12 @@ namespace QuadaRo.Presentation.CustomControls
 
             var newVal = (int)e.NewValue;
             // Setting Value here raises ValueChangedCallback only when the rounded value differs
-            // from the old one.
+            // from the old one, so the formatted Value is split again here for the new Precision.
             view.Value = Math.Round(view.Value, newVal);
+            if (!view._showsStringValue)
+            {
+                ValueChangedCallback(d, e);
+            }
         }
 
 
@@ -472,7 +483,7 @@ namespace QuadaRo.Presentation.CustomControls
             var newVal = (int)e.NewValue;
 
             var format = String.Format("{{0:N{0}}}", view.Precision);
-            var sValue = String.Format(format, view.Value);
+            var sValue = view._showsStringValue ? view.StringValue : String.Format(format, view.Value);
 
             UpdateDigitsParts(view, sValue, newVal, view.MagnificationWidth);
         }
@@ -483,7 +494,7 @@ namespace QuadaRo.Presentation.CustomControls
             var newVal = (int)e.NewValue;
 
             var format = String.Format("{{0:N{0}}}", view.Precision);
-            var sValue = String.Format(format, view.Value);
+            var sValue = view._showsStringValue ? view.StringValue : String.Format(format, view.Value);
 
             UpdateDigitsParts(view, sValue, view.MagnificationStartReverseIndex, newVal);
         }

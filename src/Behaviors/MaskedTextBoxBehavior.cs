@@ -81,7 +81,7 @@ namespace QuadaRo.Presentation.CustomControls.Behaviors
                 else
                 {
                     textBox.ClearValue(MaskProperty);
-                    textBox.ClearValue(MaskExpressionProperty);
+                    textBox.ClearValue(_maskExpressionPropertyKey);
                 }
             }
         }
@@ -123,7 +123,7 @@ namespace QuadaRo.Presentation.CustomControls.Behaviors
         protected override void OnDetaching()
         {
             // Clearing Mask fires OnMaskChanged, which clears the expression once more.
-            AssociatedObject.ClearValue(MaskExpressionProperty);
+            AssociatedObject.ClearValue(_maskExpressionPropertyKey);
             AssociatedObject.ClearValue(MaskProperty);
             AssociatedObject.PreviewKeyDown -= AssociatedObject_PreviewKeyDown;
             AssociatedObject.PreviewTextInput -= AssociatedObject_PreviewTextInput;
