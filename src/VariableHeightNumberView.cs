@@ -318,7 +318,7 @@ namespace QuadaRo.Presentation.CustomControls
             base.OnApplyTemplate();
 
             IValueConverter sToVis = new StringContentToVisibility();
-            IMultiValueConverter tParams  = new MultipleToYOffset();
+            IMultiValueConverter yOffsetConv  = new MultipleToYOffset();
             IMultiValueConverter fontSizeConv  = new FontSizeToMagnifiedFontSize();
 
             var leading = this.GetTemplateChild("PART_LeadingDigits") as TextBlock;
@@ -370,7 +370,7 @@ namespace QuadaRo.Presentation.CustomControls
                 trailing.VerticalAlignment = VerticalAlignment.Top;
                 var translate_trailing_bind = new MultiBinding()
                 {
-                    Converter = tParams
+                    Converter = yOffsetConv
                 };
                 translate_trailing_bind.Bindings.Add(new Binding() { Source = magnified });
                 translate_trailing_bind.Bindings.Add(new Binding() { Source = trailing });
@@ -392,7 +392,7 @@ namespace QuadaRo.Presentation.CustomControls
                 leading.VerticalAlignment = VerticalAlignment.Top;
                 var translate_leading_bind = new MultiBinding()
                 {
-                    Converter = tParams
+                    Converter = yOffsetConv
                 };
                 translate_leading_bind.Bindings.Add(new Binding() { Source = magnified });
                 translate_leading_bind.Bindings.Add(new Binding() { Source = leading });
