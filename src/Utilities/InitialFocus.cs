@@ -42,7 +42,7 @@ namespace QuadaRo.Presentation.CustomControls.Utilities
                 var qry = from c in EnumerateVisualTree(dependencyObject, c => FocusManager.GetIsFocusScope(c) == false)
                           let iic = c as IInputElement
                           where iic != null && iic.Focusable && iic.IsEnabled && (!(iic is FrameworkElement) || ((FrameworkElement)iic).IsVisible)
-                          where iic is DependencyObject && (int)((DependencyObject)iic).GetValue(KeyboardNavigation.TabIndexProperty) == tabIndex
+                          where (int)c.GetValue(KeyboardNavigation.TabIndexProperty) == tabIndex
                           select iic;
                 // Depth-first pre-order, so the first hit is the earliest visual child, not the
                 // lowest tab index.
